@@ -20,3 +20,5 @@ using System.Runtime.InteropServices;
 //      Revision
 //
 [assembly: AssemblyVersion("8104.2607.6068.11593")]
+
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("UiUtil.Tests")]
