@@ -88,7 +88,8 @@ namespace com.sap.nw.nwbc.uiutil.implementation {
             // instead.
             builder.Append( uri != null ? uri.Host : cookie.Domain );
             if( cookie.Port.IsSet() ) {
-                builder.Append( cookie.Port );
+                // Cookie.Port keeps the quotes of the Port attribute, e.g. "8080" in quotes.
+                builder.Append( ":" + cookie.Port.Trim( '"' ) );
             }
             // An empty cookie path falls back to the root so the URL always ends with a path
             // segment.
