@@ -822,7 +822,7 @@ namespace com.sap.nw.nwbc.uiutil.implementation
                     Char.ConvertFromUtf32(Convert.ToInt32(fontInt)),
                     new CultureInfo("en-us"),
                     FlowDirection.LeftToRight,
-                    new Typeface(fontIconfontfamily, FontStyles.Normal, fontweight, FontStretch.Normal),
+                    new Typeface(fontIconfontfamily, FontStyles.Normal, fontweight, FontStretches.Normal),
                     fontsize,
                     brush
 

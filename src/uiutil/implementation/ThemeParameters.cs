@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace com.sap.nw.nwbc.uiutil.implementation
+{
+    /// <summary>
+    /// Resource values of a theme by resource key.
+    /// </summary>
+    public class ThemeParameters : Dictionary<string, object>
+    {
+    }
+}
