@@ -14,6 +14,7 @@ using com.sap.nw.nwbc.model.node;
 using com.sap.nw.nwbc.model.runtime;
 using com.sap.nw.nwbc.util;
 using com.sap.nw.nwbc.util.trace;
+using com.sap.nw.nwbc.util.win32;
 
 using Bitmap = System.Drawing.Bitmap;
 using Icon = System.Drawing.Icon;
@@ -21,9 +22,6 @@ using Icon = System.Drawing.Icon;
 namespace com.sap.nw.nwbc.uiutil.implementation {
 
     public static class ExtensionMethods {
-
-        [DllImport( "gdi32.dll", EntryPoint = "DeleteObject", SetLastError = true )]
-        private static extern bool DeleteObject( IntPtr hObject );
 
         /// <summary>
         /// IsNewWindowMode checks if the node is new window mode or not.
@@ -144,7 +142,7 @@ namespace com.sap.nw.nwbc.uiutil.implementation {
             ImageSource wpfBitmap = Imaging.CreateBitmapSourceFromHBitmap( hBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions() );
             // The HBITMAP from GetHbitmap is a GDI handle that must be released here, otherwise
             // every conversion would leak one handle.
-            if( !DeleteObject( hBitmap ) ) {
+            if( !Native.DeleteObject( hBitmap ) ) {
                 throw new Win32Exception();
             }
             return wpfBitmap;

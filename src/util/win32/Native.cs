@@ -104,7 +104,7 @@ namespace com.sap.nw.nwbc.util.win32
         [DllImport("gdi32.dll")]
         public static extern IntPtr GetStockObject(int i);
 
-        [DllImport("gdi32.dll")]
+        [DllImport("gdi32.dll", SetLastError = true)]
         [return: MarshalAs(UnmanagedType.Bool)]
         public static extern bool DeleteObject(IntPtr ho);
 
