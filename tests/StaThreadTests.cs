@@ -100,5 +100,28 @@ namespace UiUtil.Tests
             Assert.Equal("second;", _thread.Run((TaskWithFutureResult)((s, a) => runs)));
             Assert.True(ranAt - start >= TimeSpan.FromMilliseconds(200));
         }
+
+        [Fact]
+        public void DoLaterGoesOnAfterATaskThrowsOrQueuesAnotherOnTheSameWorker()
+        {
+            var worker = _thread.GetLateWorker("goes on", 100);
+            var runs = "";
+
+            _thread.Run((s, a) =>
+            {
+                worker.DoLater((st, ar) => throw new InvalidOperationException("boom"), "throws");
+                worker.DoLater((st, ar) =>
+                {
+                    runs += "after a throw;";
+                    worker.DoLater((t, r) => runs += "queued by a task;", "queued");
+                }, "queues");
+            });
+            Thread.Sleep(1000);
+            Assert.Equal("after a throw;queued by a task;", _thread.Run((TaskWithFutureResult)((s, a) => runs)));
+
+            worker.DoLater((st, ar) => runs += "later;", "later");
+            Thread.Sleep(1000);
+            Assert.Equal("after a throw;queued by a task;later;", _thread.Run((TaskWithFutureResult)((s, a) => runs)));
+        }
     }
 }

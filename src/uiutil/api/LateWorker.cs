@@ -97,8 +97,10 @@ namespace com.sap.nw.nwbc.uiutil.api
                         var isIdle = DateTime.Now > _lastEnqueue.AddMilliseconds(_minimumIdleTime);
                         if(isIdle)
                         {
-                            PerformTasks();
+                            // Cleared before the tasks run, so a task that calls DoLater
+                            // starts a new check.
                             CheckingStopped();
+                            PerformTasks();
                         }
                         else
                         {
@@ -122,7 +124,15 @@ namespace com.sap.nw.nwbc.uiutil.api
                 foreach(var task in tasks)
                 {
                     var taskState = new TaskState(Dispatcher.CurrentDispatcher, _name);
-                    task(taskState);
+                    try
+                    {
+                        task(taskState);
+                    }
+                    catch(Exception ex)
+                    {
+                        // A failing task is logged, and the rest of the batch still runs.
+                        Log.LogException(ex, "LateWorker(" + _name + "): task failed");
+                    }
                 }
             }
         }

@@ -60,8 +60,9 @@ namespace com.sap.nw.nwbc.uiutil.api
         /// </remarks>
         public event EventHandler Finished
         {
-            // If the task has already finished, the handler runs at once and is registered as
-            // well. The lock on this instance keeps this from interleaving with NotifyFinished.
+            // If the task has already finished, the handler runs at once instead of being
+            // registered, so NotifyFinished cannot run it a second time. The lock on this
+            // instance keeps this from interleaving with NotifyFinished.
             [MethodImpl(MethodImplOptions.Synchronized)]
             add
             {
@@ -74,7 +75,10 @@ namespace com.sap.nw.nwbc.uiutil.api
                             value(this, EventArgs.Empty);
                         }
                     }
-                    _finishedHandlers += value;
+                    else
+                    {
+                        _finishedHandlers += value;
+                    }
                 }
             }
             [MethodImpl(MethodImplOptions.Synchronized)]

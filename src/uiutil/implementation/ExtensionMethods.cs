@@ -137,6 +137,8 @@ namespace com.sap.nw.nwbc.uiutil.implementation {
         public static ImageSource ToImageSource( this Icon icon ) {
             var bitmap = icon.ToBitmap();
             var hBitmap = bitmap.GetHbitmap();
+            // The HBITMAP is a copy, so the GDI+ bitmap is no longer needed.
+            bitmap.Dispose();
             // CreateBitmapSourceFromHBitmap copies the pixels, so the handle can be deleted right
             // after this call.
             ImageSource wpfBitmap = Imaging.CreateBitmapSourceFromHBitmap( hBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions() );

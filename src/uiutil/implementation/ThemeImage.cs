@@ -181,8 +181,8 @@ namespace com.sap.nw.nwbc.uiutil.implementation
             catch (Exception ex)
             {
                 // A missing icon in a non-default theme is expected and only warned about; the
-                // full exception is logged only when the path names the default theme.
-                if (!relativePath.Contains("/" + DefaultTheme + "/"))
+                // full exception is logged only when the URI names the default theme.
+                if (!uriSource.AbsoluteUri.Contains("/" + DefaultTheme + "/"))
                 {
                     Log.Warn("No themed imaged for: " + uriSource + " : " + ex.Message);
                 }

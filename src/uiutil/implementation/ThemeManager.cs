@@ -1220,8 +1220,9 @@ namespace com.sap.nw.nwbc.uiutil.implementation
                 }
             }
 
-            // Save last applied theme parameter in the memory
-            _lastAppliedCustomThemeParameterSet = _customThemeParameterSet;
+            // Save a copy of the last applied theme parameters in the memory, since the loop
+            // above removes processed keys from it.
+            _lastAppliedCustomThemeParameterSet = new ThemeParameters(_customThemeParameterSet);
         }
 
         /// <summary>

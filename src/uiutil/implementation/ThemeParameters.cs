@@ -7,5 +7,12 @@ namespace com.sap.nw.nwbc.uiutil.implementation
     /// </summary>
     public class ThemeParameters : Dictionary<string, object>
     {
+        public ThemeParameters()
+        {
+        }
+
+        public ThemeParameters(IDictionary<string, object> parameters) : base(parameters)
+        {
+        }
     }
 }

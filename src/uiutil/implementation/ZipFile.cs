@@ -39,8 +39,14 @@ namespace com.sap.nw.nwbc.uiutil.implementation
                 // Copy the file to a temp file
                 var tmpFile = CreateTempFile("");
                 System.IO.File.Copy(logfile, tmpFile);
-                _AddFileToPackage(logfile, tmpFile, pathInsideZip, _package, compress);
-                System.IO.File.Delete(tmpFile);
+                try
+                {
+                    _AddFileToPackage(logfile, tmpFile, pathInsideZip, _package, compress);
+                }
+                finally
+                {
+                    System.IO.File.Delete(tmpFile);
+                }
             }
             catch (Exception ex)
             {
@@ -59,8 +65,14 @@ namespace com.sap.nw.nwbc.uiutil.implementation
                 // Copy the file to a temp file
                 var tmpFile = CreateTempFile("");
                 System.IO.File.WriteAllText(tmpFile, content);
-                _AddFileToPackage(contentname, tmpFile, pathInsideZip, _package, compress);
-                System.IO.File.Delete(tmpFile);
+                try
+                {
+                    _AddFileToPackage(contentname, tmpFile, pathInsideZip, _package, compress);
+                }
+                finally
+                {
+                    System.IO.File.Delete(tmpFile);
+                }
             }
             catch (Exception ex)
             {
@@ -116,9 +128,10 @@ namespace com.sap.nw.nwbc.uiutil.implementation
                         using (Stream stream = part.GetStream(System.IO.FileMode.Open, System.IO.FileAccess.Read))
                         {
                             // Copy content of the stream into the temp file
-                            FileStream fileStream = System.IO.File.OpenWrite(tmpFile);
-                            stream.CopyTo(fileStream);
-                            fileStream.Close();
+                            using (FileStream fileStream = System.IO.File.OpenWrite(tmpFile))
+                            {
+                                stream.CopyTo(fileStream);
+                            }
                         }
                         fileFound = true;
                         break;
@@ -169,9 +182,10 @@ namespace com.sap.nw.nwbc.uiutil.implementation
                         using (Stream stream = part.GetStream(System.IO.FileMode.Open, System.IO.FileAccess.Read))
                         {
                             // Copy content of the stream into the temp file
-                            FileStream fileStream = System.IO.File.OpenWrite(tmpFile);
-                            stream.CopyTo(fileStream);
-                            fileStream.Close();
+                            using (FileStream fileStream = System.IO.File.OpenWrite(tmpFile))
+                            {
+                                stream.CopyTo(fileStream);
+                            }
                         }
                         fileFound = true;
                         break;
@@ -236,9 +250,10 @@ namespace com.sap.nw.nwbc.uiutil.implementation
                         using (Stream stream = part.GetStream(System.IO.FileMode.Open, System.IO.FileAccess.Read))
                         {
                             // Copy content of stream into tempFile
-                            FileStream fileStream = System.IO.File.OpenWrite(tmpFile);
-                            stream.CopyTo(fileStream);
-                            fileStream.Close();
+                            using (FileStream fileStream = System.IO.File.OpenWrite(tmpFile))
+                            {
+                                stream.CopyTo(fileStream);
+                            }
                         }
                         fileFound = true;
                         break;
