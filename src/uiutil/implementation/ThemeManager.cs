@@ -271,7 +271,7 @@ namespace com.sap.nw.nwbc.uiutil.implementation
         /// </summary>
         private Dictionary<String, Theme> _themeToThemeId; //maintain mapping with upper case strings
         private Dictionary<String, String> _externalToInternalId;
-        private Dictionary<String, String> _inernalToExternalId;
+        private Dictionary<String, String> _internalToExternalId;
 
         private Dictionary<String, String> _cachedBase64StringsForIcons;
 
@@ -310,7 +310,7 @@ namespace com.sap.nw.nwbc.uiutil.implementation
             _themes = new List<Theme>();
             _themeToThemeId = new Dictionary<String, Theme>();
             _externalToInternalId = new Dictionary<String, String>();
-            _inernalToExternalId = new Dictionary<String, String>();
+            _internalToExternalId = new Dictionary<String, String>();
 
             _cachedBase64StringsForIcons = new Dictionary<string, string>();
 
@@ -374,30 +374,30 @@ namespace com.sap.nw.nwbc.uiutil.implementation
             // is registered only once, for _darkTheme, and _lightTheme gets no entry in either
             // map.
             _externalToInternalId.Add("sap_corbu", _darkTheme.ThemeId);
-            _inernalToExternalId.Add(_darkTheme.ThemeId, "sap_corbu");
+            _internalToExternalId.Add(_darkTheme.ThemeId, "sap_corbu");
 
-            _lightTheme.SapThemeUrlParameterValue = "sap_corbu"; ;
+            _lightTheme.SapThemeUrlParameterValue = "sap_corbu";
             _lightTheme.WUIManglingParameterValue = "SAP_CORBU";
-            _lightTheme.SapGuiUrlParameterValue = "corbu"; ;
+            _lightTheme.SapGuiUrlParameterValue = "corbu";
 
             _blueCrystalTheme.SapThemeUrlParameterValue = "sap_bluecrystal";
             _blueCrystalTheme.WUIManglingParameterValue = "SAP_BLUECRYSTAL";
             _blueCrystalTheme.SapGuiUrlParameterValue = "BlueCrystal";
             _externalToInternalId.Add("sap_bluecrystal", _blueCrystalTheme.ThemeId);
-            _inernalToExternalId.Add(_blueCrystalTheme.ThemeId, "sap_bluecrystal");
+            _internalToExternalId.Add(_blueCrystalTheme.ThemeId, "sap_bluecrystal");
 
 
             _belizeTheme.SapThemeUrlParameterValue = "sap_belize";
             _belizeTheme.WUIManglingParameterValue = "SAP_BELIZE";
             _belizeTheme.SapGuiUrlParameterValue = "Belize";
             _externalToInternalId.Add("sap_belize", _belizeTheme.ThemeId);
-            _inernalToExternalId.Add(_belizeTheme.ThemeId, "sap_belize");
+            _internalToExternalId.Add(_belizeTheme.ThemeId, "sap_belize");
 
             _hcbTheme.SapThemeUrlParameterValue = "sap_hcb";
             _hcbTheme.WUIManglingParameterValue = "SAP_HCB";
             _hcbTheme.SapGuiUrlParameterValue = "sap_hcb";
             _externalToInternalId.Add("sap_hcb", _hcbTheme.ThemeId);
-            _inernalToExternalId.Add(_hcbTheme.ThemeId, "sap_hcb");
+            _internalToExternalId.Add(_hcbTheme.ThemeId, "sap_hcb");
 
             _sapHcbTheme.SapThemeUrlParameterValue = "sap_belize_hcb";
             _sapHcbTheme.WUIManglingParameterValue = "SAP_BELIZE_HCB";
@@ -408,27 +408,27 @@ namespace com.sap.nw.nwbc.uiutil.implementation
             // "sap_fiori3_hcb", so the two directions do not round-trip for "sap_belize_hcb".
             _externalToInternalId.Add("sap_fiori3_hcb", _sapHcbTheme.ThemeId);
             _externalToInternalId.Add("sap_belize_hcb", _sapHcbTheme.ThemeId);
-            _inernalToExternalId.Add(_sapHcbTheme.ThemeId, "sap_fiori3_hcb");
+            _internalToExternalId.Add(_sapHcbTheme.ThemeId, "sap_fiori3_hcb");
 
             _sapHcwTheme.SapThemeUrlParameterValue = "sap_belize_hcw";
             _sapHcwTheme.WUIManglingParameterValue = "SAP_BELIZE_HCW";
             _sapHcwTheme.SapGuiUrlParameterValue = (major >= 7700) ? "sap_quartz_hcw" : "sap_belize_hcw";
             _externalToInternalId.Add("sap_belize_hcw", _sapHcwTheme.ThemeId);
             _externalToInternalId.Add("sap_fiori3_hcw", _sapHcwTheme.ThemeId);
-            _inernalToExternalId.Add(_sapHcwTheme.ThemeId, "sap_fiori3_hcw");
+            _internalToExternalId.Add(_sapHcwTheme.ThemeId, "sap_fiori3_hcw");
 
             _defaultTheme = CfgUtil.AppsInLightMode() ? _quartzLightTheme : _quartzDarkTheme;
             _quartzLightTheme.SapThemeUrlParameterValue = "sap_fiori_3";
             _quartzLightTheme.WUIManglingParameterValue = "SAP_FIORI_3";
             _quartzLightTheme.SapGuiUrlParameterValue = "quartz";
             _externalToInternalId.Add("sap_fiori_3", _quartzLightTheme.ThemeId);
-            _inernalToExternalId.Add(_quartzLightTheme.ThemeId, "sap_fiori_3");
+            _internalToExternalId.Add(_quartzLightTheme.ThemeId, "sap_fiori_3");
 
             _quartzDarkTheme.SapThemeUrlParameterValue = "sap_fiori_3_dark";
             _quartzDarkTheme.WUIManglingParameterValue = "SAP_FIORI_3_DARK";
             _quartzDarkTheme.SapGuiUrlParameterValue = "quartz_dark";
             _externalToInternalId.Add("sap_fiori_3_dark", _quartzDarkTheme.ThemeId);
-            _inernalToExternalId.Add(_quartzDarkTheme.ThemeId, "sap_fiori_3_dark");
+            _internalToExternalId.Add(_quartzDarkTheme.ThemeId, "sap_fiori_3_dark");
 
             // Skin and styles are merged before the tab icons are loaded, because icon rendering
             // reads brushes such as "FontIconBitmapsBrush" from the application resources. The
@@ -455,10 +455,10 @@ namespace com.sap.nw.nwbc.uiutil.implementation
         }
 
         /// <summary>
-        /// isSapTheme - it determines whether the theme is a standard Wd theme or not
+        /// IsSapTheme - it determines whether the theme is a standard Wd theme or not
         /// <param name="themeId"></param>
         /// </summary>
-        internal static bool Is_SAP_Theme(string themeId)
+        internal static bool IsSapTheme(string themeId)
         {
             // Only the prefix is checked, ignoring case, so any "sap_" id qualifies even when it
             // is unknown. A null id throws.
@@ -507,9 +507,9 @@ namespace com.sap.nw.nwbc.uiutil.implementation
             // Returns null for _lightTheme and for back-end themes, which have no reverse entry.
             // The lookup is case-sensitive on ThemeId.
             var id = theme.ThemeId;
-            if (_inernalToExternalId.ContainsKey(id))
+            if (_internalToExternalId.ContainsKey(id))
             {
-                return _inernalToExternalId[id];
+                return _internalToExternalId[id];
             }
             return null;
         }
@@ -523,7 +523,7 @@ namespace com.sap.nw.nwbc.uiutil.implementation
         {
             // The default theme id is stored upper case even when useThemes is not set. A null
             // argument stays null.
-            DeafultThemeIdFromSystemInfo = defaultThemeNameString?.ToUpperInvariant();
+            DefaultThemeIdFromSystemInfo = defaultThemeNameString?.ToUpperInvariant();
 
             if (useThemeString == null || !useThemeString.IsSet())
             {
@@ -813,13 +813,11 @@ namespace com.sap.nw.nwbc.uiutil.implementation
                 return null;
 
 
-            Image image = new Image();
-
             // The code point comes from the FontIcon value. Values outside the Unicode range make
             // ConvertFromUtf32 throw. The culture and direction are fixed so the glyph does not
             // depend on the UI culture; mirroring is done by the transform below.
             var formattedText = new FormattedText(
-                    Char.ConvertFromUtf32(Convert.ToInt32(fontInt)),
+                    Char.ConvertFromUtf32(fontInt),
                     new CultureInfo("en-us"),
                     FlowDirection.LeftToRight,
                     new Typeface(fontIconfontfamily, FontStyles.Normal, fontweight, FontStretches.Normal),
@@ -829,7 +827,6 @@ namespace com.sap.nw.nwbc.uiutil.implementation
                     );
             var drawingVisual = new DrawingVisual();
             var drawingContext = drawingVisual.RenderOpen();
-            Pen _pen = new Pen(brush, 4);
             drawingContext.DrawText(formattedText, new Point(0, 0));
             drawingContext.Close();
 
@@ -843,9 +840,7 @@ namespace com.sap.nw.nwbc.uiutil.implementation
 
             bmp.Render(drawingVisual);
 
-            image.Source = bmp;
-
-            return (BitmapSource)image.Source;
+            return bmp;
         }
 
         public static Brush GetIconBrush(string resourceKey)
@@ -1239,7 +1234,7 @@ namespace com.sap.nw.nwbc.uiutil.implementation
 
         private void getDifferences(CssDocument css)
         {
-            Dictionary<string, string> test2 = new Dictionary<string, string>();
+            Dictionary<string, string> differences = new Dictionary<string, string>();
             try
             {
                 foreach (var rule in css.Rules)
@@ -1273,13 +1268,13 @@ namespace com.sap.nw.nwbc.uiutil.implementation
                                 {
                                     var res = Application.Current.Resources[resKey];
 
-                                    if (test2.ContainsKey(resKey))
+                                    if (differences.ContainsKey(resKey))
                                     {
-                                        test2.Remove(resKey);
+                                        differences.Remove(resKey);
                                     }
                                     if (Application.Current.Resources[resKey].ToString() != element.Value.ToString())
                                     {
-                                        test2.Add(resKey, element.Value.ToString() + "-" + res.ToString());
+                                        differences.Add(resKey, element.Value.ToString() + "-" + res.ToString());
                                     }
                                 }
                             }
@@ -1293,11 +1288,10 @@ namespace com.sap.nw.nwbc.uiutil.implementation
             catch (Exception e)
             {
             }
-            var test3 = test2.ToList();
             var str = "";
-            foreach (var a in test3)
+            foreach (var difference in differences)
             {
-                str += a + "\n";
+                str += difference + "\n";
             }
         }
 
@@ -1329,24 +1323,24 @@ namespace com.sap.nw.nwbc.uiutil.implementation
                         var height = 0.0;
                         var position = "";
 
-                        foreach (var ex in rule.Attributes)
+                        foreach (var attribute in rule.Attributes)
                         {
-                            if (ex.Name.ToLowerInvariant().Equals("background-image") && ex.Type == Attribute.ValueType.Image)
+                            if (attribute.Name.ToLowerInvariant().Equals("background-image") && attribute.Type == Attribute.ValueType.Image)
                             {
-                                url = ex.Value as string;
+                                url = attribute.Value as string;
                             }
-                            else if (ex.Name.ToLowerInvariant().Equals("height") && ex.Type == Attribute.ValueType.Size)
+                            else if (attribute.Name.ToLowerInvariant().Equals("height") && attribute.Type == Attribute.ValueType.Size)
                             {
                                 // Width and height stay 0 unless given as sizes.
-                                height = (double)ex.Value;
+                                height = (double)attribute.Value;
                             }
-                            else if (ex.Name.ToLowerInvariant().Equals("width") && ex.Type == Attribute.ValueType.Size)
+                            else if (attribute.Name.ToLowerInvariant().Equals("width") && attribute.Type == Attribute.ValueType.Size)
                             {
-                                width = (double)ex.Value;
+                                width = (double)attribute.Value;
                             }
-                            else if (ex.Name.ToLowerInvariant().Equals("background-position"))
+                            else if (attribute.Name.ToLowerInvariant().Equals("background-position"))
                             {
-                                position = (string)ex.Value;
+                                position = (string)attribute.Value;
                             }
                         }
 
@@ -1453,12 +1447,12 @@ namespace com.sap.nw.nwbc.uiutil.implementation
                         // the last recognised one wins, and unknown values leave the earlier
                         // choice unchanged. Example: "Quartz_HCB" and "Belize_HCB" both select
                         // _sapHcbTheme.
-                        foreach (var ex in rule.Attributes)
+                        foreach (var attribute in rule.Attributes)
                         {
 
-                            if (ex.Name == "background-image")
+                            if (attribute.Name == "background-image")
                             {
-                                switch (ex.Value as string)
+                                switch (attribute.Value as string)
                                 {
                                     case "BlueCrystal":
                                         {
@@ -1572,7 +1566,7 @@ namespace com.sap.nw.nwbc.uiutil.implementation
                                         })
                                         .Case((Color x) =>
                                         {
-                                            createdResource = (object)(Color)element.Value;
+                                            createdResource = (Color)element.Value;
                                             // Color also for Backgrounds - with opacity
                                             if (!double.IsNaN(opacity))
                                             {
@@ -1631,7 +1625,7 @@ namespace com.sap.nw.nwbc.uiutil.implementation
                                                 cacheKey = themeRoot + "-" + url.Trim();
 
                                                 // Load cache meta data
-                                                CacheManager cacheManager = CacheManagerFactory.GetCacheManager(CacheManagerType.THEME_CACHE); ;
+                                                CacheManager cacheManager = CacheManagerFactory.GetCacheManager(CacheManagerType.THEME_CACHE);
                                                 cacheManager.LoadCache();
                                                 NWBCCacheEntry cachedObject = cacheManager.GetCacheEntry(cacheKey);
                                                 path = String.Empty;
@@ -1671,29 +1665,29 @@ namespace com.sap.nw.nwbc.uiutil.implementation
                                                     if (bitmapImage.CanFreeze && path != String.Empty) // indext that download was finish.
                                                     {
                                                         bitmapImage.Freeze();
-                                                        var newB = new ImageBrush();
-                                                        newB.ImageSource = bitmapImage;
-                                                        newB.TileMode = TileMode.Tile;
-                                                        createdResource = newB;
+                                                        var imageBrush = new ImageBrush();
+                                                        imageBrush.ImageSource = bitmapImage;
+                                                        imageBrush.TileMode = TileMode.Tile;
+                                                        createdResource = imageBrush;
                                                     }
                                                     // udapte cache and with confirmation
                                                     else if (bitmapImage.IsDownloading)
                                                     {
                                                         // Download failed
-                                                        bitmapImage.DownloadFailed += delegate (object aa, ExceptionEventArgs e)
+                                                        bitmapImage.DownloadFailed += delegate (object sender, ExceptionEventArgs e)
                                                         {
                                                         };
                                                         // Decode failed
-                                                        bitmapImage.DecodeFailed += delegate (object aa, ExceptionEventArgs e)
+                                                        bitmapImage.DecodeFailed += delegate (object sender, ExceptionEventArgs e)
                                                         {
                                                         };
                                                         // Download completed
-                                                        bitmapImage.DownloadCompleted += delegate (object aa, System.EventArgs e)
+                                                        bitmapImage.DownloadCompleted += delegate (object sender, System.EventArgs e)
                                                         {
-                                                            var newB = new ImageBrush();
-                                                            newB.TileMode = TileMode.Tile;
-                                                            newB.ImageSource = bitmapImage;
-                                                            createdResource = newB;
+                                                            var imageBrush = new ImageBrush();
+                                                            imageBrush.TileMode = TileMode.Tile;
+                                                            imageBrush.ImageSource = bitmapImage;
+                                                            createdResource = imageBrush;
 
                                                             //add to custom custom theme parameters collection if not already done in previous step
                                                             if (createdResource != null && !customThemeParameters.ContainsKey(resource))
@@ -1749,27 +1743,27 @@ namespace com.sap.nw.nwbc.uiutil.implementation
                                 else
                                 {
 
-                                    string rKey = element.Name.ToLowerInvariant();
+                                    string attributeName = element.Name.ToLowerInvariant();
 
                                     // An opacity read here is combined with a color that was
                                     // already created, by the block at the end of this attribute.
                                     // When the color comes later in the same rule, it is combined
                                     // in the color case above. Either order of the two attributes
                                     // gives the same alpha.
-                                    if (rKey.Equals("opacity") && element.Type == Attribute.ValueType.Size)
+                                    if (attributeName.Equals("opacity") && element.Type == Attribute.ValueType.Size)
                                         opacity = (double)element.Value;
 
                                     //Type=FontFamily
-                                    if (rKey.Equals("font-family"))
+                                    if (attributeName.Equals("font-family"))
                                         resKey += "FontFamily";
                                     //Type=Size 
-                                    else if (rKey.Equals("font-size"))
+                                    else if (attributeName.Equals("font-size"))
                                         resKey += "FontSize";
                                     //Type=FontWeight
-                                    else if (rKey.Equals("font-weight"))
+                                    else if (attributeName.Equals("font-weight"))
                                         resKey += "FontWeight";
                                     // Type=FontSTyle
-                                    else if (rKey.Equals("font-style"))
+                                    else if (attributeName.Equals("font-style"))
                                         resKey += "FontStyle";
 
                                     // While an opacity is pending, font and size lookups are
@@ -1923,7 +1917,7 @@ namespace com.sap.nw.nwbc.uiutil.implementation
             if (content == null)
                 return filename;
             var cacheManager = CacheManagerFactory.GetCacheManager(type, true, 0);
-            var newEntry = cacheManager.GetCacheEntry(cacheKey);
+            var existingEntry = cacheManager.GetCacheEntry(cacheKey);
             var expiration = DateTime.Now.AddMonths(month);
 
             // A new entry is written when none exists, when its file is missing, or when its
@@ -1931,20 +1925,20 @@ namespace com.sap.nw.nwbc.uiutil.implementation
             // refreshed in expiration. SaveAll runs in both branches because the else branch edits
             // the entry in place. The expiration is local time plus the given months, stored as 14
             // digits, yyyyMMddHHmmss.
-            if (newEntry == null || !cacheManager.IsCacheFileExistsForEntry(newEntry) || timeStamp != newEntry.serverTimeStamp)
+            if (existingEntry == null || !cacheManager.IsCacheFileExistsForEntry(existingEntry) || timeStamp != existingEntry.serverTimeStamp)
             {
-                NWBCCacheEntry newEntr = new NWBCCacheEntry();
-                newEntr.serverTimeStamp = timeStamp;
-                newEntr.id = cacheKey;
-                newEntr.type = NWBCCacheType.THEME;
-                newEntr.expirationDate = expiration.ToString("yyyyMMddHHmmss");
-                filename = cacheManager.AddContent(newEntr, "", content, false);
+                NWBCCacheEntry newEntry = new NWBCCacheEntry();
+                newEntry.serverTimeStamp = timeStamp;
+                newEntry.id = cacheKey;
+                newEntry.type = NWBCCacheType.THEME;
+                newEntry.expirationDate = expiration.ToString("yyyyMMddHHmmss");
+                filename = cacheManager.AddContent(newEntry, "", content, false);
             }
             else
             {
-                newEntry.type = NWBCCacheType.THEME;
-                newEntry.expirationDate = expiration.ToString("yyyyMMddHHmmss");
-                filename = newEntry.fileName;
+                existingEntry.type = NWBCCacheType.THEME;
+                existingEntry.expirationDate = expiration.ToString("yyyyMMddHHmmss");
+                filename = existingEntry.fileName;
             }
             cacheManager.SaveAll();
             return filename;
@@ -1954,7 +1948,7 @@ namespace com.sap.nw.nwbc.uiutil.implementation
         {
             if (RestoredCachedTheme != null)
             {
-                _themes.Remove((Theme)RestoredCachedTheme);
+                _themes.Remove(RestoredCachedTheme);
                 _themeToThemeId.Remove(RestoredCachedTheme.ThemeId.ToUpperInvariant());
                 RestoredCachedTheme = null;
             }
@@ -2001,7 +1995,7 @@ namespace com.sap.nw.nwbc.uiutil.implementation
             // Ids already known, whether built-in or that kept theme, are skipped, so it is never
             // added twice.
             RemoveCachedThemeIfChangedOrNotExisting(allThemes);
-            RemoveBackendThemesFromPrevousSession();
+            RemoveBackendThemesFromPreviousSession();
             List<BackendTheme> customThemesToAdd = new List<BackendTheme>();
             foreach (var item in allThemes)
             {
@@ -2019,7 +2013,7 @@ namespace com.sap.nw.nwbc.uiutil.implementation
             }
         }
 
-        public void RemoveBackendThemesFromPrevousSession()
+        public void RemoveBackendThemesFromPreviousSession()
         {
             List<Theme> themesToBeRemoved = new List<Theme>();
             // Matches are collected first and removed afterwards, because removing from _themes
@@ -2030,7 +2024,7 @@ namespace com.sap.nw.nwbc.uiutil.implementation
                 if (item is BackendTheme && item != RestoredCachedTheme)
                 {
                     themesToBeRemoved.Add(item);
-                    _themeToThemeId.Remove((item as Theme).ThemeId.ToUpperInvariant());
+                    _themeToThemeId.Remove(item.ThemeId.ToUpperInvariant());
                 }
             }
             if (themesToBeRemoved.Count > 0)
@@ -2052,7 +2046,7 @@ namespace com.sap.nw.nwbc.uiutil.implementation
                 if (item is BackendTheme && item != CurrentTheme)
                 {
                     themesToBeRemoved.Add(item);
-                    _themeToThemeId.Remove((item as Theme).ThemeId.ToUpperInvariant());
+                    _themeToThemeId.Remove(item.ThemeId.ToUpperInvariant());
                 }
             }
             if (themesToBeRemoved.Count > 0)
@@ -2064,7 +2058,7 @@ namespace com.sap.nw.nwbc.uiutil.implementation
             }
 
             UseThemesMode = UseThemes.All;
-            DeafultThemeIdFromSystemInfo = String.Empty;
+            DefaultThemeIdFromSystemInfo = String.Empty;
         }
 
         public void AddCustomTheme(BackendTheme theme)
@@ -2082,7 +2076,7 @@ namespace com.sap.nw.nwbc.uiutil.implementation
         /// <summary>
         /// Theme ID given via the DEFAULTTHEME parameter, in upper case.
         /// </summary>
-        internal String DeafultThemeIdFromSystemInfo { get; set; }
+        internal String DefaultThemeIdFromSystemInfo { get; set; }
     }
 
 
