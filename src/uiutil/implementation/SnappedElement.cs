@@ -31,7 +31,7 @@ namespace com.sap.nw.nwbc.uiutil.implementation
         /// <summary>
         /// returns a size with a width and height that are pixel-rounded up and an even number
         /// </summary>
-        internal static Size CeilingSize2(Size size, bool doWidth, bool doHeight)
+        internal static Size EvenCeilingSize(Size size, bool doWidth, bool doHeight)
         {
             // Each axis is evened only when its flag is set; the other axis stays at its plain
             // ceiling.
@@ -102,9 +102,6 @@ namespace com.sap.nw.nwbc.uiutil.implementation
             {
                 var child = this.Children[i];
                 var size = child.DesiredSize;
-                // This rounded size is computed but the rectangle below uses the unrounded desired
-                // size.
-                var roundedSize = SnappedUtil.CeilingSize(size);
                 var origin = new Point();
 
                 // Children that are not FrameworkElements get no margin and keep origin 0,0 with
