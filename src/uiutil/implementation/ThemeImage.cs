@@ -128,14 +128,12 @@ namespace com.sap.nw.nwbc.uiutil.implementation
                 // re-pointed; the remainder after that base is reapplied to the new base, so
                 // "…/OldTheme/assets/icons/a.png" becomes "…/NewTheme/assets/icons/a.png".
                 var oldUrl = imageSource.UriSource.AbsoluteUri;
-
-                var itemSource = oldUrl;
-                if (!itemSource.StartsWith(old.AbsoluteUri))
+                if (!oldUrl.StartsWith(old.AbsoluteUri))
                 {
                     continue;
                 }
 
-                var relUrl = itemSource.Substring(old.AbsoluteUri.Length);
+                var relUrl = oldUrl.Substring(old.AbsoluteUri.Length);
                 img.Source = GetSourceFromRelativePath(relUrl);
             }
         }
