@@ -60,10 +60,10 @@ namespace com.sap.nw.nwbc.uiutil.implementation
                 return null;
 
             IntPtr sourceDC = Native.GetWindowDC(hWnd);
-            Native.RECT destload = default(Native.RECT);
-            Native.GetWindowRect(hWnd, ref destload);
-            int destWidth = destload.Right - destload.Left;
-            int destHeight = destload.Bottom - destload.Top;
+            Native.RECT destBounds = default(Native.RECT);
+            Native.GetWindowRect(hWnd, ref destBounds);
+            int destWidth = destBounds.Right - destBounds.Left;
+            int destHeight = destBounds.Bottom - destBounds.Top;
 
             IntPtr destDeviceContext = Native.CreateCompatibleDC(sourceDC);
             IntPtr controlBitmap = Native.CreateCompatibleBitmap(sourceDC, destWidth, destHeight);
@@ -91,10 +91,7 @@ namespace com.sap.nw.nwbc.uiutil.implementation
             }
             else
             {
-                const uint RDW_INVALIDATE = 0x1;
-                const uint RDW_ALLCHILDREN = 0x80;
-
-                var flags = (Native.RedrawWindowFlags) (RDW_INVALIDATE | RDW_ALLCHILDREN);
+                var flags = Native.RedrawWindowFlags.Invalidate | Native.RedrawWindowFlags.AllChildren;
                 // After a successful PrintWindow, the window and all its children are invalidated
                 // so they repaint on screen.
                 Native.RedrawWindow(hWnd, IntPtr.Zero, IntPtr.Zero, flags);
