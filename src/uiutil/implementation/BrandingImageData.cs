@@ -10,7 +10,7 @@ namespace com.sap.nw.nwbc.uiutil.implementation
     {
         public double Width;
         public double Height;
-        public String FileLocaction;
+        public String FileLocation;
         public String Position;
     }
 }

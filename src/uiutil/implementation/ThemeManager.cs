@@ -1368,7 +1368,7 @@ namespace com.sap.nw.nwbc.uiutil.implementation
                                     brandingData.Height = height;
                                     brandingData.Width = width;
                                     brandingData.Position = position;
-                                    brandingData.FileLocaction = filename;
+                                    brandingData.FileLocation = filename;
                                     theme.BrandingImage = brandingData;
                                 }
                             }
@@ -1426,7 +1426,7 @@ namespace com.sap.nw.nwbc.uiutil.implementation
                                                 brandingData.Height = height;
                                                 brandingData.Width = width;
                                                 brandingData.Position = position;
-                                                brandingData.FileLocaction = filename;
+                                                brandingData.FileLocation = filename;
                                                 theme.BrandingImage = brandingData;
                                             }
                                         };
